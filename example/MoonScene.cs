@@ -125,9 +125,13 @@ public sealed class MoonScene
         return true;
     }
 
-    /// <summary>The game's landing: the level is generated, then the player walks into the cave zone.</summary>
+    /// <summary>
+    /// The game's landing, at least a frame after the weather was set: the level is generated, then
+    /// the player walks into the cave zone.
+    /// </summary>
     public void Land()
     {
+        EngineLoop.RunFrame();
         AccessTools.Method(typeof(RoundManager), "FinishGeneratingLevel").Invoke(RoundManager, null);
         Player.SetSpectatedPlayerEffects();
     }

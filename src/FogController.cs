@@ -300,8 +300,9 @@ namespace TolerableFog
         }
 
         /// <summary>
-        /// Called from the TimeOfDay.SetWeatherEffects postfix. When the weather is Foggy, the
-        /// game's Foggy fog is rescaled and followed from its current value.
+        /// Called from the TimeOfDay.SetWeatherBasedOnVariables postfix, where the game writes the
+        /// Foggy fog once per landing. When the weather is Foggy, the game's Foggy fog is rescaled
+        /// and followed from its current value.
         /// </summary>
         internal static void OnFoggyWeatherSet(TimeOfDay timeOfDay)
         {
@@ -320,7 +321,7 @@ namespace TolerableFog
         }
 
         /// <summary>
-        /// Called from the PlayerControllerB.SetPlayerEffectsToCurrent postfix. Rescales the local
+        /// Called from the PlayerControllerB.SetSpectatedPlayerEffects postfix. Rescales the local
         /// fog of the audio zone the spectated player is in, when that zone toggles local fog.
         /// </summary>
         internal static void OnPlayerEffectsSet(PlayerControllerB player)
