@@ -151,8 +151,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     /// <summary>Awake, Start, Update and LateUpdate are found by name, private ones included, as Unity does.</summary>
