@@ -261,7 +261,7 @@ namespace TolerableFog
         /// <summary>
         /// Assigns a fog's mean free path only when it actually changes.
         /// </summary>
-        private static void SetMeanFreePath(LocalVolumetricFog fog, float value)
+        internal static void SetMeanFreePath(LocalVolumetricFog fog, float value)
         {
             // parameters is a struct, so the edited copy has to be assigned back before it takes
             // effect.

@@ -32,16 +32,15 @@ internal class SteamFogScaler : MonoBehaviour
             {
                 continue;
             }
-            var p = steam.Fog.parameters;
+            float current = steam.Fog.parameters.meanFreePath;
             // A value this scaler did not write comes from the game and becomes the new vanilla
             // value, so it is scaled once and not on top of the earlier scale.
-            if (!Mathf.Approximately(p.meanFreePath, steam.LastWritten))
+            if (!Mathf.Approximately(current, steam.LastWritten))
             {
-                steam.Vanilla = p.meanFreePath;
+                steam.Vanilla = current;
             }
-            p.meanFreePath = FogController.ScaleByStrength(steam.Vanilla, FogController.SteamStrength);
-            steam.Fog.parameters = p;
-            steam.LastWritten = p.meanFreePath;
+            steam.LastWritten = FogController.ScaleByStrength(steam.Vanilla, FogController.SteamStrength);
+            FogController.SetMeanFreePath(steam.Fog, steam.LastWritten);
         }
     }
 }
