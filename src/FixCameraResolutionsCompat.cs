@@ -34,7 +34,7 @@ internal static class FixCameraResolutionsCompat
     /// The log reason that means "patched during plugin startup"; only patching at a later point
     /// may produce the warning in <see cref="EnsurePatched"/>.
     /// </summary>
-    private const string StartupReason = "plugin startup";
+    internal const string StartupReason = "plugin startup";
 
     /// <summary>
     /// Cameras that render with volumetric fog off on purpose, so neither the restore nor the

@@ -43,8 +43,8 @@ public class Plugin : BaseUnityPlugin
         Patch();
 
         // Runs after Patch() because EnsurePatched returns early while Plugin.Harmony is null. The
-        // reason has to equal StartupReason so the late-patch warning stays quiet.
-        FixCameraResolutionsCompat.EnsurePatched("plugin startup");
+        // reason is StartupReason so the late-patch warning stays quiet.
+        FixCameraResolutionsCompat.EnsurePatched(FixCameraResolutionsCompat.StartupReason);
 
         RegisterLethalConfig();
 
