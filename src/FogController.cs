@@ -114,9 +114,9 @@ namespace TolerableFog
                 && ModdedWeatherStrengths.TryGetStrength(weather, out float modded))
             {
                 // A modded value is clamped to 0..1 just like a configured one.
-                return Mathf.Clamp(modded, 0f, 1f);
+                return Mathf.Clamp(modded, FogConfig.StrengthMin, FogConfig.StrengthMax);
             }
-            return Mathf.Clamp(Plugin.Settings.StrengthFor(weather).Value, 0f, 1f);
+            return Mathf.Clamp(Plugin.Settings.StrengthFor(weather).Value, FogConfig.StrengthMin, FogConfig.StrengthMax);
         }
 
         /// <summary>
@@ -201,25 +201,25 @@ namespace TolerableFog
         /// </summary>
         internal static float MovingStrength
         {
-            get { return Mathf.Clamp(Plugin.Settings.MovingFogStrength.Value, 0f, 1f); }
+            get { return Mathf.Clamp(Plugin.Settings.MovingFogStrength.Value, FogConfig.MovingStrengthMin, FogConfig.MovingStrengthMax); }
         }
 
         /// <summary>Multiplier on every fog light's volumetric dimmer (reflection off of falling fog).</summary>
         internal static float Reflection
         {
-            get { return Mathf.Clamp(Plugin.Settings.FlashlightReflection.Value, 0f, 1f); }
+            get { return Mathf.Clamp(Plugin.Settings.FlashlightReflection.Value, FogConfig.ReflectionMin, FogConfig.ReflectionMax); }
         }
 
         /// <summary>Strength setting for steam leak fog.</summary>
         internal static float SteamStrength
         {
-            get { return Mathf.Clamp(Plugin.Settings.SteamLeakStrength.Value, 0f, 1f); }
+            get { return Mathf.Clamp(Plugin.Settings.SteamLeakStrength.Value, FogConfig.SteamStrengthMin, FogConfig.SteamStrengthMax); }
         }
 
         /// <summary>Size setting for steam leak fog.</summary>
         internal static float SteamSize
         {
-            get { return Mathf.Clamp(Plugin.Settings.SteamLeakSize.Value, 0f, 1f); }
+            get { return Mathf.Clamp(Plugin.Settings.SteamLeakSize.Value, FogConfig.SteamSizeMin, FogConfig.SteamSizeMax); }
         }
 
         /// <summary>
