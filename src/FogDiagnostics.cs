@@ -64,9 +64,8 @@ namespace TolerableFog
                         report.Append("\n    ... (truncated)");
                         break;
                     }
-                    var comps = t.GetComponents<Component>();
                     string compNames = "";
-                    foreach (Component c in comps)
+                    foreach (Component c in t.GetComponents<Component>())
                     {
                         // Entries that compare equal to null, such as missing scripts, are left
                         // out of the list.
